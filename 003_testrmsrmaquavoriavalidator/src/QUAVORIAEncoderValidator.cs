@@ -1,0 +1,92 @@
+using System;
+using com.valmeza.rms.lib;
+using com.valmeza.rms.rma.quavoria;
+
+namespace test.rms.rma.quavoria.validator {
+	/// <summary>
+	/// Tests for QUAVORIAEncoder against a fixed expected byte sequence.
+	/// </summary>
+	public class QUAVORIAEncoderValidator : QUAVORIATestCase {
+		QUAVORIAAesSecurity quavoriaAesSecurity;
+		QUAVORIAEncoder quavoRiaEncoder = null;
+		byte[] bytes;
+		bool Setup = false;
+
+		protected void SetUp() {
+			quavoRiaEncoder = new QUAVORIAEncoder();
+			if (!Setup) {
+				Setup = true;
+				quavoriaAesSecurity = new QUAVORIAAesSecurity("DpSiNpVmrkcEBNmrJ6kGc1R/Q1Wq87dfVrJQ0Jf20fM=");
+				// Expected output for the seven items built in testEncode, encrypted with the key
+				// above. Any change to the key, the items, their order or their settings changes
+				// this output. The check then fails unless these bytes are regenerated.
+				bytes = Base64.Decode("PHJibSB2ZXJzaW9uPSIxLjEiIGFlc0tleVNoYTE9ImJuU0NSdHpkSEZvM3RIZ2tHSmJOVFRZeHY1ST0iPgo8Y29udGVudCBpZD0iMiIgdHlwZT0iMiIgZW5jb2Rpbmc9ImJhc2U2NCIgbGVuZ3RoPSI0Ij5NZz09PC9jb250ZW50Pgo8Y29udGVudCBpZD0iMyIgdHlwZT0iMyIgZW5jcnlwdGlvbj0iYWVzOjgwOjEiIGxlbmd0aD0iMTYiPosZwJ6LWiF9BXdyDw5ICGU8L2NvbnRlbnQ+Cjxjb250ZW50IGlkPSIxIiB0eXBlPSIxIiBsZW5ndGg9IjEiPjE8L2NvbnRlbnQ+Cjxjb250ZW50IGlkPSI2IiB0eXBlPSI2IiBlbmNyeXB0aW9uPSJhZXM6MTAwOjEiIGVuY29kaW5nPSJiYXNlNjQiIGxlbmd0aD0iMjQiPlhUd3dnY3kwc1A4SXZZVGM0TWFGa0E9PTwvY29udGVudD4KPGNvbnRlbnQgaWQ9IjciIHR5cGU9IjciIGNvbXByZXNzaW9uPSJodWYiIGxlbmd0aD0iMTUiPlJIQwAAAFAAATcAAABQgDwvY29udGVudD4KPGNvbnRlbnQgaWQ9IjQiIHR5cGU9IjQiIGVuY3J5cHRpb249ImFlczpDMDoxIiBsZW5ndGg9IjE2Ij5gOEbsQq2IiYv3H7zApoF8PC9jb250ZW50Pgo8Y29udGVudCBpZD0iNSIgdHlwZT0iNSIgZW5jcnlwdGlvbj0iYWVzOjEwMDoxIiBsZW5ndGg9IjE2Ij433dX8Nnk/SpL6/etEM4NyPC9jb250ZW50Pgo8L3JibT4=");
+			}
+		}
+		
+		protected void tearDown() {
+			quavoRiaEncoder = null;
+		}
+
+		public void test() {
+			SetUp();
+			testEncode();
+			tearDown();
+			SetUp();
+			testSetMessage();
+			tearDown();
+			SetUp();
+			testQUAVORIAEncoder();
+			tearDown();
+		}
+
+		public void testEncode() {
+			QUAVORIAAesSecurity quavoriaAesSecurity2 = quavoriaAesSecurity;
+			byte[] bytes2 = bytes;
+			// create a message
+			QUAVORIAMessage message2 = new QUAVORIAMessage();
+			QUAVORIAContent content1 = new QUAVORIAContent("1", "1", "1");
+			QUAVORIAContent content2 = new QUAVORIAContent("2", "2", "2");
+			content2.SetEncoding(QUAVORIAContent.ENCODING_BASE64);
+			QUAVORIAContent content3 = new QUAVORIAContent("3", "3", "3");
+			content3.SetEncryption(QUAVORIAContent.ENCRYPTION_AES, 128);
+			QUAVORIAContent content4 = new QUAVORIAContent("4", "4", "4");
+			content4.SetEncryption(QUAVORIAContent.ENCRYPTION_AES, 192);
+			QUAVORIAContent content5 = new QUAVORIAContent("5", "5", "5");
+			content5.SetEncryption(QUAVORIAContent.ENCRYPTION_AES, 256);
+			QUAVORIAContent content6 = new QUAVORIAContent("6", "6", "6");
+			content6.SetEncoding(QUAVORIAContent.ENCODING_BASE64);
+			content6.SetEncryption(QUAVORIAContent.ENCRYPTION_AES, 256);
+			QUAVORIAContent content7 = new QUAVORIAContent("7", "7", "77777777777777777777777777777777777777777777777777777777777777777777777777777777");
+			message2.AddContent(content1);
+			message2.AddContent(content2);
+			message2.AddContent(content3);
+			message2.AddContent(content4);
+			message2.AddContent(content5);
+			message2.AddContent(content6);
+			message2.AddContent(content7);
+			quavoRiaEncoder.SetMessage(message2);
+			byte[] encodedMessage = quavoRiaEncoder.Encode(quavoriaAesSecurity2);
+			// Exact byte equality needs deterministic output for a given key and message,
+			// including the encrypted items.
+			AssertEquals(bytes2, encodedMessage);
+		}
+
+		public void testSetMessage() {
+// try valid values
+			QUAVORIAMessage message = new QUAVORIAMessage();
+			quavoRiaEncoder.SetMessage(message);
+// try invalid values
+			try {
+				message = null;
+				quavoRiaEncoder.SetMessage(message);
+				Fail("IllegalArgumentException expected");
+			} catch (ArgumentException e) {
+			}
+		}
+
+		public void testQUAVORIAEncoder() {
+			quavoRiaEncoder = new QUAVORIAEncoder();
+		}
+	}
+}
