@@ -26,7 +26,7 @@ namespace com.valmeza.rms.rma.quavoria
         private byte[] data;
         
         private string encoding;
-        private string compression;
+        private string compression=QUAVORIAContent.COMPRESSION_HUF;
         private string encryption;
 		private int encKeySize;
 
