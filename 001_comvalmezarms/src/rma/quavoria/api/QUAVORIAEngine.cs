@@ -528,7 +528,7 @@ namespace com.valmeza.rms.rma.quavoria.api
 
             lock(securityContainer)
             {
-                security=(QUAVORIAAesSecurity) securityContainer[url];
+                security=(QUAVORIAAesSecurity) securityContainer[new QUAVORIAAddress(url).ToString()];
                 
                 if(security != null)
                 {
