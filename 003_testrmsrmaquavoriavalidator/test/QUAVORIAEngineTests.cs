@@ -139,6 +139,16 @@ namespace test.rms.rma.quavoria.validator
 			Assert.Equal(QUAVORIAEngine.STOPPED, engine.GetState());
 		}
 
+		[Fact]
+		public void StopAtOnceAfterStart()
+		{
+			engine.StartEngine();
+			engine.StopEngine();
+			recorder.WaitFor("OnEngineStop");
+
+			Assert.Equal(QUAVORIAEngine.STOPPED, engine.GetState());
+		}
+
 		private static QUAVORIAMessage CreateMessage(string to)
 		{
 			QUAVORIAContent text = new QUAVORIAContent("text", QUAVORIAContent.TYPE_TEXT, "Hello, gateway");

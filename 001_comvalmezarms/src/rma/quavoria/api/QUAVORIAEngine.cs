@@ -71,9 +71,6 @@ namespace com.valmeza.rms.rma.quavoria.api
         {
             try
             {
-                // The state is set again here because StartEngine sets it before the thread runs,
-                // and a stop in between would otherwise be overwritten.
-                state = STARTED;
                 listener.OnEngineStart(this);
 
                 object[] task;
