@@ -297,12 +297,18 @@ namespace test.rms.rma.quavoria.validator {
 // copy constructor
 		public void testQUAVORIAContent1() {
 			QUAVORIAContent original = new QUAVORIAContent("myID", "myType", "myData");
-			// Only ID, type and data are compared. Encoding, encryption and compression are not
-			// checked to carry over to the copy.
+			// Encoding, encryption with its key size and compression carry over to the copy too.
+			original.SetEncoding(QUAVORIAContent.ENCODING_BASE64);
+			original.SetEncryption(QUAVORIAContent.ENCRYPTION_AES, QUAVORIAContent.AES_KEY_192);
+			original.SetCompression(null);
 			quavoRiaContent = new QUAVORIAContent(original);
 			AssertEquals(original.GetID(), quavoRiaContent.GetID());
 			AssertEquals(original.GetType(), quavoRiaContent.GetType());
 			AssertEquals(original.GetDataString(), quavoRiaContent.GetDataString());
+			AssertEquals(QUAVORIAContent.ENCODING_BASE64, quavoRiaContent.GetEncoding());
+			AssertEquals(QUAVORIAContent.ENCRYPTION_AES, quavoRiaContent.GetEncryption());
+			AssertEquals(QUAVORIAContent.AES_KEY_192, quavoRiaContent.GetEncryptionKeySize());
+			AssertEquals(null, quavoRiaContent.GetCompression());
 		}
 
 // public constructor

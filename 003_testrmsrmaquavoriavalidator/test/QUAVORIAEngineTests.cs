@@ -14,8 +14,7 @@ using com.valmeza.rms.stubs.gateway;
 namespace test.rms.rma.quavoria.validator
 {
 	/// <summary>
-	/// The engine tests share one class, so that they never run in parallel: QUAVORIAEngine.Run uses
-	/// the engine constructed last. Each test has its own gateway stand-in on a free port.
+	/// Each engine test has its own engine and its own gateway stand-in on a free port.
 	/// </summary>
 	public class QUAVORIAEngineTests : IDisposable
 	{
@@ -147,6 +146,38 @@ namespace test.rms.rma.quavoria.validator
 			recorder.WaitFor("OnEngineStop");
 
 			Assert.Equal(QUAVORIAEngine.STOPPED, engine.GetState());
+		}
+
+		[Fact]
+		public void EachEngineRunsItsOwnQueue()
+		{
+			Recorder otherRecorder = new Recorder();
+			new QUAVORIAEngine(otherRecorder);
+			engine.SetHostSecurity(url, KEY);
+			engine.StartEngine();
+			engine.SendMessage(CreateMessage(url));
+
+			recorder.WaitFor("OnReceived");
+			Assert.Empty(otherRecorder.Events());
+		}
+
+		[Fact]
+		public void RestartWaitsForTheStoppedRequest()
+		{
+			// This listener accepts connections but never answers, so the request stays open.
+			TcpListener silent = new TcpListener(IPAddress.Loopback, 0);
+			silent.Start();
+			string open = "http://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port;
+			engine.SetHostSecurity(open, KEY);
+			engine.StartEngine();
+			engine.SendMessage(CreateMessage(open));
+			recorder.WaitFor("OnSending");
+
+			engine.StopEngine();
+			engine.StartEngine();
+			silent.Stop();
+
+			Assert.Equal(new string[] { "OnEngineStart", "OnSending", "OnSendError", "OnEngineStop" }, recorder.Events().Distinct());
 		}
 
 		private static QUAVORIAMessage CreateMessage(string to)

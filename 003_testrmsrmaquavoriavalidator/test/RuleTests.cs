@@ -24,6 +24,17 @@ namespace test.rms.rma.quavoria.validator
 		}
 
 		[Fact]
+		public void CompressesFromTheStreamPosition()
+		{
+			MemoryStream source = new MemoryStream(com.valmeza.rms.lib.Convert.ToByteArray("skipped: the rest is compressed"));
+			source.Position = 9;
+			MemoryStream compressed = new MemoryStream();
+			Huffman.Compress(source, compressed);
+
+			Assert.Equal("the rest is compressed", com.valmeza.rms.lib.Convert.ToString(Huffman.Decompress(compressed.ToArray())));
+		}
+
+		[Fact]
 		public void StreamWithoutHeaderIsRefused()
 		{
 			byte[] compressed = Huffman.Compress(com.valmeza.rms.lib.Convert.ToByteArray("some text to compress"));

@@ -104,7 +104,7 @@ namespace com.valmeza.rms.lib.compression {
 			// Check to see if the source data was a single repeated byte value.
 			//  If so we don't need to bother looping
 			if (currentNode != null && currentNode.left == null && currentNode.right == null) {
-				for(int i=0; i<originalSourceLength; i++) {
+				for(uint i=0; i<originalSourceLength; i++) {
 					outStream.WriteByte((byte)(currentNode.data & 0xFF));
 				}
 				currentNode = null;
@@ -233,6 +233,7 @@ namespace com.valmeza.rms.lib.compression {
 			ByteData[] byteData = new ByteData[ 256 ];
 			uint uniqueByteCount = 0;
 			uint sourceLen = 0;
+			long sourceStart = inStream.Position;
 
 			// count the frequency of each byte value, reading the stream in blocks
 			inBuff.len = inStream.Read(inBuff.bytes, 0, inBuff.bytes.Length);
@@ -302,7 +303,7 @@ namespace com.valmeza.rms.lib.compression {
 			}
 
 			// re-encode the file based on the new compression values with a bit stream
-			inStream.Position = 0;
+			inStream.Position = sourceStart;
 			inBuff.Reset();
 			CompressBytes(ref inBuff, ref byteData, inStream, outStream);
 			outStream.Flush();

@@ -95,6 +95,11 @@ namespace com.valmeza.rms.rma.quavoria
             this.data=new byte[quavoriaContent.data.Length];
             
             Array.Copy(quavoriaContent.data,0,this.data,0,this.data.Length);
+
+            this.encoding=quavoriaContent.encoding;
+            this.compression=quavoriaContent.compression;
+            this.encryption=quavoriaContent.encryption;
+            this.encKeySize=quavoriaContent.encKeySize;
         }
         
         public void SetID(string id)

@@ -428,8 +428,8 @@ namespace com.valmeza.rms.rma.quavoria.api
 			{
                 try
                 {
-					// Shutdown throws on a socket that never connected; the catch below then also
-					// skips clearing the fields, so the last response values stay readable.
+					// Shutdown throws on a socket that never connected; the catch below then still
+					// closes it but skips clearing the fields, so the last response values stay readable.
 					socket.Shutdown(SocketShutdown.Both);
 					socket.Close();
 
@@ -444,6 +444,7 @@ namespace com.valmeza.rms.rma.quavoria.api
                 }
                 catch (Exception)
                 {
+					socket.Close();
                 }
             }
         }

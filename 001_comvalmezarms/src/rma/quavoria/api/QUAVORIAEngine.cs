@@ -105,8 +105,6 @@ namespace com.valmeza.rms.rma.quavoria.api
 						PostHttpRequest(quavoriaMessage,contentType);					
                     }
                 }
-
-                thread=null;
             }
             catch (Exception exc)
             {
@@ -115,8 +113,9 @@ namespace com.valmeza.rms.rma.quavoria.api
             finally
             {
                 // This always runs, so OnEngineStop follows both a normal stop and an engine
-                // error.
+                // error, and SendMessage refuses messages after either.
                 state = STOPPED;
+                thread=null;
                 listener.OnEngineStop(this);
             }
         }
@@ -297,11 +296,18 @@ namespace com.valmeza.rms.rma.quavoria.api
             {
                 if(state != STARTED)
                 {
+                    // A thread that StopEngine signalled may still be finishing its request; it
+                    // must be gone before a new one runs the loop.
+                    Thread stopping=thread;
+
+                    if(stopping != null && stopping != Thread.CurrentThread)
+                    {
+                        stopping.Join();
+                    }
+
                     this.state=STARTED;
                     
-                    // The thread runs the static Run, which uses the static instance and not
-                    // necessarily this object.
-                    thread = new Thread(new ThreadStart(QUAVORIAEngine.Run));
+                    thread = new Thread(new ThreadStart(EngineThread));
                     thread.Start();
                 }
             }
@@ -357,7 +363,7 @@ namespace com.valmeza.rms.rma.quavoria.api
         public void SendMessage(QUAVORIAMessage quavoriaMessage)
         {
             // Enqueuing is allowed only while an engine thread exists. The thread sets this field
-            // to null only after a normal stop, not after an engine error.
+            // to null when it ends, after a normal stop or an engine error.
             if(thread == null)
             {
                 throw new InvalidOperationException("QuavoriaEngine not started");
