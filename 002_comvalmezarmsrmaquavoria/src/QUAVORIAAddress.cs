@@ -46,6 +46,11 @@ namespace com.valmeza.rms.rma.quavoria
 				url = url.Substring(i + 3, url.Length - (i + 3));
 			}
 
+			// A path after host and port, as the slash in the example above, is not part of the address
+			i = url.IndexOf("/");
+			if (i != -1)
+				url = url.Substring(0, i);
+
 			// if we have a port
 			i = url.IndexOf(":");
 			// The first colon splits host and port, so a bare IPv6 literal would be split wrongly.
@@ -149,9 +154,9 @@ namespace com.valmeza.rms.rma.quavoria
 				throw new ArgumentException("port must be numerical: " + port);
 			}
 
-			// The upper bound used is 65355, and the same bound applies in both SetPort overloads.
-			if (i < 0 || i > 65355)
-				throw new ArgumentOutOfRangeException("port must be in range 0..65355");
+			// The same bound applies in both SetPort overloads.
+			if (i < 0 || i > 65535)
+				throw new ArgumentOutOfRangeException("port must be in range 0..65535");
 
 
 			this.port = port;
@@ -160,8 +165,8 @@ namespace com.valmeza.rms.rma.quavoria
 
 		public void SetPort(int port)
 		{
-			if (port < 0 || port > 65355)
-				throw new ArgumentOutOfRangeException("port must be in range 0..65355");
+			if (port < 0 || port > 65535)
+				throw new ArgumentOutOfRangeException("port must be in range 0..65535");
 
 			this.port = Convert.ToString(port);
 		}

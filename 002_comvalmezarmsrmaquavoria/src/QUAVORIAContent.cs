@@ -87,13 +87,15 @@ namespace com.valmeza.rms.rma.quavoria
 			if (quavoriaContent == null)
 				throw new ArgumentNullException("quavoriaContent cannot be null");
 
-			// The copy starts without an owner, and encoding and encryption settings are not
-			// carried over.
+			// The copy starts without an owner, and carries over encoding and encryption settings.
 			owner = null;
 			id = quavoriaContent.id;
 			type = quavoriaContent.type;
 			data = new byte[quavoriaContent.data.Length];
 			System.Array.Copy(quavoriaContent.data, 0, data, 0, data.Length);
+			encoding = quavoriaContent.encoding;
+			encryption = quavoriaContent.encryption;
+			encKeySize = quavoriaContent.encKeySize;
 		}
 
 		public void SetID(String id)

@@ -113,8 +113,8 @@ namespace com.valmeza.rms.rma.quavoria.api
 			// Connect to Remote EndPoint  - BLOCKS
 			socket.Connect(remoteEP);
 
-			// The zero-progress event is raised only for normal messages; the per-chunk events
-			// below are raised for key updates too.
+			// Progress events, the zero one and the per-chunk ones below, are raised only for normal
+			// messages.
 			if (quavoriaContentType == CONTENT_TYPE_QUAVORIA)
 				listener.OnSending(quavoriaMessage, bytes.Length, 0);
 
@@ -130,7 +130,8 @@ namespace com.valmeza.rms.rma.quavoria.api
 					len = 2048;
 
 				sent += socket.Send(bytes, sent, len, SocketFlags.None);
-				listener.OnSending(quavoriaMessage, bytes.Length, sent);
+				if (quavoriaContentType == CONTENT_TYPE_QUAVORIA)
+					listener.OnSending(quavoriaMessage, bytes.Length, sent);
 			}
 			// Send completed
 		}
@@ -296,7 +297,8 @@ namespace com.valmeza.rms.rma.quavoria.api
 				}
 				catch (Exception exception)
 				{
-					// NOP
+					// The socket is released all the same
+					socket.Close();
 				}
 			}
 		}

@@ -26,8 +26,8 @@ namespace com.valmeza.rms.rma.quavoria.api
 	public class QUAVORIAEngine
 	{
 		/// <summary>
-		/// Only the most recently constructed engine is reachable from Run, so creating a second
-		/// engine redirects the thread entry of the first.
+		/// Only the most recently constructed engine is reachable from Run; StartEngine runs the
+		/// loop of its own engine instead.
 		/// </summary>
 		private static QUAVORIAEngine instance;
 
@@ -253,11 +253,17 @@ namespace com.valmeza.rms.rma.quavoria.api
 		/// </summary>
 		public void StartEngine()
 		{
+			// A thread that StopEngine signalled may still be finishing its request; wait for it to
+			// clear the field, so that this start is not lost.
+			Thread stopping = thread;
+			if (stopping != null && !threadAlive && stopping != Thread.CurrentThread)
+				stopping.Join();
+
 			// Already alive ?
 			if (thread == null)
 			{
 				threadAlive = true;
-				thread = new Thread(new ThreadStart(Run));
+				thread = new Thread(new ThreadStart(EngineThread));
 				thread.Start();
 			}
 		}
@@ -274,9 +280,11 @@ namespace com.valmeza.rms.rma.quavoria.api
 				taskList.Clear();
 			}
 
-			// Kill the current transmission if any
-			if (quavoriaClient != null)
-				quavoriaClient.Close();
+			// Kill the current transmission if any; a local copy, as the engine thread may clear the
+			// field at the same moment
+			QUAVORIAClient client = quavoriaClient;
+			if (client != null)
+				client.Close();
 
 			// Wait for engine thread to terminate
 			threadAlive = false;
@@ -422,7 +430,7 @@ namespace com.valmeza.rms.rma.quavoria.api
 
 			lock (securityContainer)
 			{
-				QUAVORIAAesSecurity quavoriaAesSecurity = (QUAVORIAAesSecurity) securityContainer[url];
+				QUAVORIAAesSecurity quavoriaAesSecurity = (QUAVORIAAesSecurity) securityContainer[new QUAVORIAAddress(url).ToString()];
 
 				if (quavoriaAesSecurity != null)
 					return quavoriaAesSecurity.GetKey().ToString();

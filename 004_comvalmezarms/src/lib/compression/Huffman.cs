@@ -107,7 +107,7 @@ namespace com.valmeza.rms.lib.compression {
             // special case where there is only one node connected to the root
             // then just write out the root byte
             if (curNode != null && curNode.left == null && curNode.right == null) {
-                for (int i = 0; i < originalSourceLength; i++) {
+                for (uint i = 0; i < originalSourceLength; i++) {
                     outStream.WriteByte((byte)(curNode.data & 0xFF));
                 }
                 curNode = null;
@@ -229,6 +229,7 @@ namespace com.valmeza.rms.lib.compression {
 		    ByteData[] bytes = new ByteData[256];
             uint numUnqBytes = 0;
             uint numBytes = 0;
+            long startPosition = inStream.Position;
 
             // Simple read stream, when bytes is loaded into the buffer
             // Count the frequency of each byte, to make hufmann tree
@@ -299,7 +300,7 @@ namespace com.valmeza.rms.lib.compression {
                 }
             }
 
-            inStream.Position = 0;
+            inStream.Position = startPosition;
             inBuff.Reset();
             Huffman.CompressBytes(ref inBuff, ref bytes, inStream, outStream);
             outStream.Flush();

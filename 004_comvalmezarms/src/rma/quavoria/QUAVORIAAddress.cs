@@ -118,16 +118,16 @@ namespace com.valmeza.rms.rma.quavoria
 				throw new ArgumentException("port must be numerical: "+port);
 			}
 
-			if(intPort<0 ||intPort>65355)
-				throw new ArgumentOutOfRangeException("port must be in range 0..65355");
+			if(intPort<0 ||intPort>65535)
+				throw new ArgumentOutOfRangeException("port must be in range 0..65535");
 
 			this.port=port;
 		}
 
 		public void SetPort(int port)
 		{
-			if(port<0 ||port>65355)
-				throw new ArgumentOutOfRangeException("port must be in range 0..65355");
+			if(port<0 ||port>65535)
+				throw new ArgumentOutOfRangeException("port must be in range 0..65535");
 			
 			this.port=System.Convert.ToString(port);
 		}

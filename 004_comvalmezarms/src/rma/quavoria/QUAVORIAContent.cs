@@ -85,6 +85,9 @@ namespace com.valmeza.rms.rma.quavoria
 			type=quavoriaContent.type;
 			data=new byte[quavoriaContent.data.Length];
 			System.Array.Copy(quavoriaContent.data,0,data,0,data.Length);
+			encoding=quavoriaContent.encoding;
+			encryption=quavoriaContent.encryption;
+			encKeySize=quavoriaContent.encKeySize;
 		}
 
 		public void SetID(String id)

@@ -110,7 +110,7 @@ namespace com.valmeza.rms.rma.quavoria.api
 				if(len>2048)len=2048;
 				pos+=socket.Send(bytes,pos,len,0);
 
-				listener.OnSending(quavoriaMessage,bytes.Length,pos);
+				if(quavoriaContentType==CONTENT_TYPE_QUAVORIA)listener.OnSending(quavoriaMessage,bytes.Length,pos);
 			}
 		}
 
@@ -251,6 +251,7 @@ namespace com.valmeza.rms.rma.quavoria.api
 				}
 				catch(Exception)
 				{
+					socket.Close();
 				}
 			}
 		}

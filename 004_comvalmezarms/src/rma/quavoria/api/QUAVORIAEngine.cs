@@ -172,11 +172,15 @@ namespace com.valmeza.rms.rma.quavoria.api
 		
 		public void StartEngine()
 		{
+			// A thread that StopEngine signalled may still be finishing its request
+			Thread stopping=thread;
+			if(stopping!=null && !threadAlive && stopping!=Thread.CurrentThread)stopping.Join();
+
 			if(thread==null)
 			{
 				threadAlive=true;
 
-				thread=new Thread(new System.Threading.ThreadStart(QUAVORIAEngine.Run));
+				thread=new Thread(new System.Threading.ThreadStart(EngineThread));
 				thread.Start();
 			}
 		}
@@ -188,7 +192,8 @@ namespace com.valmeza.rms.rma.quavoria.api
 				taskList.Clear();
 			}
 
-			if(quavoriaClient!=null)quavoriaClient.Close();
+			QUAVORIAClient client=quavoriaClient;
+			if(client!=null)client.Close();
 
 			threadAlive=false;
 		}
@@ -290,7 +295,7 @@ namespace com.valmeza.rms.rma.quavoria.api
 
 			lock(securityContainer)
 			{
-				QUAVORIAAesSecurity quavoriaAesSecurity=(QUAVORIAAesSecurity)securityContainer[url];
+				QUAVORIAAesSecurity quavoriaAesSecurity=(QUAVORIAAesSecurity)securityContainer[new QUAVORIAAddress(url).ToString()];
 				if(quavoriaAesSecurity!=null)return quavoriaAesSecurity.GetKey().ToString();
 			}
 
