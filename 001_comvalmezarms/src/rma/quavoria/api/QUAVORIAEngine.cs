@@ -24,8 +24,8 @@ namespace com.valmeza.rms.rma.quavoria.api
 		public static int STARTED=1;
 
         /// <summary>
-        /// This is the last constructed engine. The static Run entry point uses it, so constructing
-        /// a second engine redirects any thread that Run starts afterwards.
+        /// This is the last constructed engine. Only the static Run entry point uses it; StartEngine
+        /// runs the loop of its own engine.
         /// </summary>
         private static QUAVORIAEngine instance;
 		
