@@ -109,10 +109,7 @@ namespace com.valmeza.rms.rma.quavoria
 		/// </summary>
 		private static string sha1(byte[] bytes)
 		{
-			byte[] buffer=Sha1.ComputeHash(bytes);
-			string result=com.valmeza.rms.lib.Convert.ToString(Base64.Encode(buffer));
-			
-			return result;
+			return com.valmeza.rms.lib.Convert.ToString(Base64.Encode(Sha1.ComputeHash(bytes)));
 		}
 	}
 }

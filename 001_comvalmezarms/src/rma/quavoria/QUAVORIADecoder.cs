@@ -171,16 +171,16 @@ namespace com.valmeza.rms.rma.quavoria
 							string[] attribs = encryption.Split(':');
 							string encryptionType = attribs[0];
 							string encryptionKeySize = attribs[1];
-							string encryptionInitialValue = attribs[2];
+							string encryptionLength = attribs[2];
 								
 							if(encryptionType != QUAVORIAContent.ENCRYPTION_AES)
 								throw new Exception("Unsupported encryption type: " + encryption);				  				 		
 							
 							int keySize = Hex.Decode(encryptionKeySize);
-							int initialValue = Hex.Decode(encryptionInitialValue);
+							int plainLength = Hex.Decode(encryptionLength);
 							if(quavoriaAesSecurity == null)
 								throw new ArgumentNullException("quavoriaAesSecurity cannot be null");
-							data = Aes.Decrypt(quavoriaAesSecurity.GetContext(keySize), data, initialValue);
+							data = Aes.Decrypt(quavoriaAesSecurity.GetContext(keySize), data, plainLength);
 						}
 					}
 					catch(Exception ex)

@@ -164,7 +164,7 @@ namespace com.valmeza.rms.rma.quavoria
 			if(contentID == null)
 				throw new ArgumentNullException("contentID cannot be null");
 			lock(container)
-				return (QUAVORIAContent)container[contentID] != null;
+				return container[contentID] != null;
 		}
 		/// <summary>
 		/// Clear the QUAVORIAMessage object from any added messages

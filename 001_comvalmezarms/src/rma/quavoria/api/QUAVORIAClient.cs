@@ -124,8 +124,8 @@ namespace com.valmeza.rms.rma.quavoria.api
 
             switch(quavoriaContentType)
             {
-            	case 0:requestContentType=QUAVORIAClient.CONTENT_QUAVORIA;break;
-            	case 1:requestContentType=QUAVORIAClient.CONTENT_QUAVORIA_AES_KEY_UPDATE;break;
+            	case CONTENT_TYPE_QUAVORIA:requestContentType=QUAVORIAClient.CONTENT_QUAVORIA;break;
+            	case CONTENT_TYPE_QUAVORIA_AES_KEY_UPDATE:requestContentType=QUAVORIAClient.CONTENT_QUAVORIA_AES_KEY_UPDATE;break;
             }
             
             MemoryStream stream=new MemoryStream();

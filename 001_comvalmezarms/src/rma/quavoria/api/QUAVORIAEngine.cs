@@ -96,8 +96,8 @@ namespace com.valmeza.rms.rma.quavoria.api
                     if(task != null)
                     {
 						quavoriaMessage = (QUAVORIAMessage) task[0];
-						// The unbox needs the element to be a uint exactly, which is why the
-						// enqueue methods cast to uint.
+						// The unbox needs the element to be a uint exactly, which the content
+						// type constants are.
 						contentType= (uint) task[1];
 						
 						// Failures of a single request are reported inside PostHttpRequest, so
@@ -377,7 +377,7 @@ namespace com.valmeza.rms.rma.quavoria.api
             object[] task=new object[2];
             
             task[0]=quavoriaMessage;
-            task[1]=(uint)QUAVORIAClient.CONTENT_TYPE_QUAVORIA;
+            task[1]=QUAVORIAClient.CONTENT_TYPE_QUAVORIA;
 
             lock (taskList)
             {
@@ -420,7 +420,7 @@ namespace com.valmeza.rms.rma.quavoria.api
 			object[] task=new object[2];
 
 			task[0]=quavoriaMessage;
-			task[1]=(uint)QUAVORIAClient.CONTENT_TYPE_QUAVORIA_AES_KEY_UPDATE;
+			task[1]=QUAVORIAClient.CONTENT_TYPE_QUAVORIA_AES_KEY_UPDATE;
 
 			lock (taskList)
 			{
