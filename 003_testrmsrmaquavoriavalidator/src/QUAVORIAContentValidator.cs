@@ -7,16 +7,16 @@ namespace test.rms.rma.quavoria.validator {
 	/// "myType", data "myData", base64 encoding and 256-bit AES.
 	/// </summary>
 	public class QUAVORIAContentValidator : QUAVORIATestCase {
-		QUAVORIAContent quavoRiaContent = null;
+		QUAVORIAContent quavoriaContent = null;
 
 		protected void SetUp() {
-			quavoRiaContent = new QUAVORIAContent("myID", "myType", "myData");
-			quavoRiaContent.SetEncoding(QUAVORIAContent.ENCODING_BASE64);
-			quavoRiaContent.SetEncryption(QUAVORIAContent.ENCRYPTION_AES, QUAVORIAContent.AES_KEY_256);
+			quavoriaContent = new QUAVORIAContent("myID", "myType", "myData");
+			quavoriaContent.SetEncoding(QUAVORIAContent.ENCODING_BASE64);
+			quavoriaContent.SetEncryption(QUAVORIAContent.ENCRYPTION_AES, QUAVORIAContent.AES_KEY_256);
 		}
 		
 		protected void tearDown() {
-			quavoRiaContent = null;
+			quavoriaContent = null;
 		}
 
 		/// <summary>
@@ -94,7 +94,7 @@ namespace test.rms.rma.quavoria.validator {
 
 		public void testGetDataBytes() {
 			byte[] expectedBytes = GetBytes("myData");
-			byte[] actualBytes = quavoRiaContent.GetDataBytes();
+			byte[] actualBytes = quavoriaContent.GetDataBytes();
 			AssertEquals(expectedBytes, actualBytes);
 		}
 
@@ -102,25 +102,25 @@ namespace test.rms.rma.quavoria.validator {
 			// This equals the byte count only while each character encodes to one byte. For
 			// "myData" that is 6.
 			int expectedSize = "myData".Length;
-			int actualSize = quavoRiaContent.GetDataSize();
+			int actualSize = quavoriaContent.GetDataSize();
 		  AssertEquals(expectedSize, actualSize);
 		}
 
 		public void testGetDataString() {
 			string expectedString = "myData";
-			string actualString = quavoRiaContent.GetDataString();
+			string actualString = quavoriaContent.GetDataString();
 			AssertEquals(expectedString, actualString);
 		}
 
 		public void testGetEncoding() {
 			string expectedEncoding = QUAVORIAContent.ENCODING_BASE64;
-			string actualEncoding = quavoRiaContent.GetEncoding();
+			string actualEncoding = quavoriaContent.GetEncoding();
 			AssertEquals(expectedEncoding, actualEncoding);
 		}
 
 		public void testGetEncryption() {
 			string expectedEncryption = QUAVORIAContent.ENCRYPTION_AES;
-			string actualEncryption = quavoRiaContent.GetEncryption();
+			string actualEncryption = quavoriaContent.GetEncryption();
 			AssertEquals(expectedEncryption, actualEncryption);
 		}
 
@@ -128,85 +128,85 @@ namespace test.rms.rma.quavoria.validator {
 			// SetUp never sets compression, so this check expects COMPRESSION_HUF to be the value
 			// a content has by default.
 			string expectedCompression = QUAVORIAContent.COMPRESSION_HUF;
-			string actualCompression = quavoRiaContent.GetCompression();
+			string actualCompression = quavoriaContent.GetCompression();
 			AssertEquals(expectedCompression, actualCompression);
 		}
 
 		public void testGetEncryptionKeySize() {
 			int expectedKeySize = QUAVORIAContent.AES_KEY_256;
-			int actualKeySize = quavoRiaContent.GetEncryptionKeySize();
+			int actualKeySize = quavoriaContent.GetEncryptionKeySize();
 			AssertEquals(expectedKeySize, actualKeySize);
 		}
 
 		public void testGetID() {
 			string expectedID = "myID";
-			string actualID = quavoRiaContent.GetID();
+			string actualID = quavoriaContent.GetID();
 			AssertEquals(expectedID, actualID);
 		}
 
 		public void testGetType() {
 			string expectedType = "myType";
-			string actualType = quavoRiaContent.GetType();
+			string actualType = quavoriaContent.GetType();
 			AssertEquals(expectedType, actualType);
 		}
 
 		public void testSetData() {
 			// An empty string is accepted. Only null is rejected.
 			string expectedData = "";
-			quavoRiaContent.SetData(expectedData);
-			AssertEquals(expectedData, quavoRiaContent.GetDataString());
+			quavoriaContent.SetData(expectedData);
+			AssertEquals(expectedData, quavoriaContent.GetDataString());
 			// try setting valid value
 			expectedData = "myData2";
-			quavoRiaContent.SetData(expectedData);
-			AssertEquals(expectedData, quavoRiaContent.GetDataString());
+			quavoriaContent.SetData(expectedData);
+			AssertEquals(expectedData, quavoriaContent.GetDataString());
 			// try setting invalid values
 			try {
 				expectedData = null;
-				quavoRiaContent.SetData(expectedData);
+				quavoriaContent.SetData(expectedData);
 				// check value was actually set
-				AssertEquals(expectedData, quavoRiaContent.GetDataString());
-				Fail("ArgumentExceptionpected");
-			} catch (ArgumentException e) {
+				AssertEquals(expectedData, quavoriaContent.GetDataString());
+				Fail("ArgumentException expected");
+			} catch (ArgumentException) {
 			}
 		}
 
 		public void testSetData1() {
 			byte[] expectedData = GetBytes("");
-			quavoRiaContent.SetData(expectedData);
-			AssertEquals(expectedData, quavoRiaContent.GetDataBytes());
+			quavoriaContent.SetData(expectedData);
+			AssertEquals(expectedData, quavoriaContent.GetDataBytes());
 			// try setting valid value
 			expectedData = GetBytes("myData2");
-			quavoRiaContent.SetData(expectedData);
-			AssertEquals(expectedData, quavoRiaContent.GetDataBytes());
+			quavoriaContent.SetData(expectedData);
+			AssertEquals(expectedData, quavoriaContent.GetDataBytes());
 			// try setting invalid values
 			try {
 				expectedData = null;
-				quavoRiaContent.SetData(expectedData);
-				Fail("ArgumentExceptionpected");
-			} catch (ArgumentException e) {
+				quavoriaContent.SetData(expectedData);
+				Fail("ArgumentException expected");
+			} catch (ArgumentException) {
 			}
 		}
 
 		public void testSetEncoding() {
 			string expectedEncoding = QUAVORIAContent.ENCODING_BASE64;
-			quavoRiaContent.SetEncoding(expectedEncoding);
-			AssertEquals(expectedEncoding, quavoRiaContent.GetEncoding());
+			quavoriaContent.SetEncoding(expectedEncoding);
+			AssertEquals(expectedEncoding, quavoriaContent.GetEncoding());
 			expectedEncoding = null;
 			// Unlike data, ID and type, encoding accepts null and reads back as null, so no
 			// exception is expected here.
-			quavoRiaContent.SetEncoding(expectedEncoding);
-			AssertEquals(expectedEncoding, quavoRiaContent.GetEncoding())
+			quavoriaContent.SetEncoding(expectedEncoding);
+			AssertEquals(expectedEncoding, quavoriaContent.GetEncoding())
 		;
 		}
 
 		public void testSetCompression() {
 			string expectedCompression = QUAVORIAContent.COMPRESSION_HUF;
-			quavoRiaContent.SetCompression(expectedCompression);
-			AssertEquals(expectedCompression, quavoRiaContent.GetCompression());
+			quavoriaContent.SetCompression(expectedCompression);
+			AssertEquals(expectedCompression, quavoriaContent.GetCompression());
 			expectedCompression = null;
 			// Compression also accepts null and reads back as null.
-			quavoRiaContent.SetCompression(expectedCompression);
-			AssertEquals(expectedCompression, quavoRiaContent.GetCompression());
+			quavoriaContent.SetCompression(expectedCompression);
+			AssertEquals(expectedCompression, quavoriaContent.GetCompression());
 		}
 
 		public void testSetEncryption() {
@@ -215,72 +215,72 @@ namespace test.rms.rma.quavoria.validator {
 			// and the key size set before it.
 			int expectedKeySize = 128;
 // AES 128
-			quavoRiaContent.SetEncryption(expectedEncryption, expectedKeySize);
-			AssertEquals(expectedEncryption, quavoRiaContent.GetEncryption());
-			AssertEquals(expectedKeySize, quavoRiaContent.GetEncryptionKeySize());
+			quavoriaContent.SetEncryption(expectedEncryption, expectedKeySize);
+			AssertEquals(expectedEncryption, quavoriaContent.GetEncryption());
+			AssertEquals(expectedKeySize, quavoriaContent.GetEncryptionKeySize());
 // AES 192
 			expectedEncryption = QUAVORIAContent.ENCRYPTION_AES;
 			expectedKeySize = 192;
-			quavoRiaContent.SetEncryption(expectedEncryption, expectedKeySize);
-			AssertEquals(expectedEncryption, quavoRiaContent.GetEncryption());
-			AssertEquals(expectedKeySize, quavoRiaContent.GetEncryptionKeySize());
+			quavoriaContent.SetEncryption(expectedEncryption, expectedKeySize);
+			AssertEquals(expectedEncryption, quavoriaContent.GetEncryption());
+			AssertEquals(expectedKeySize, quavoriaContent.GetEncryptionKeySize());
 // AES 256
 			expectedEncryption = QUAVORIAContent.ENCRYPTION_AES;
 			expectedKeySize = 256;
-			quavoRiaContent.SetEncryption(expectedEncryption, expectedKeySize);
-			AssertEquals(expectedEncryption, quavoRiaContent.GetEncryption());
-			AssertEquals(expectedKeySize, quavoRiaContent.GetEncryptionKeySize());
+			quavoriaContent.SetEncryption(expectedEncryption, expectedKeySize);
+			AssertEquals(expectedEncryption, quavoriaContent.GetEncryption());
+			AssertEquals(expectedKeySize, quavoriaContent.GetEncryptionKeySize());
 // null
 			expectedEncryption = null;
 			// With no algorithm, the key size passed in is dropped and reads back as 0, even
 			// though 256 is given here.
 			expectedKeySize = 256;
-			quavoRiaContent.SetEncryption(expectedEncryption, expectedKeySize);
-			AssertEquals(expectedEncryption, quavoRiaContent.GetEncryption());
+			quavoriaContent.SetEncryption(expectedEncryption, expectedKeySize);
+			AssertEquals(expectedEncryption, quavoriaContent.GetEncryption());
 			// at this point the key size should be 0
-			AssertEquals(0, quavoRiaContent.GetEncryptionKeySize());
+			AssertEquals(0, quavoriaContent.GetEncryptionKeySize());
 // exceptions
 			try {
 				expectedEncryption = QUAVORIAContent.ENCRYPTION_AES;
 				// With AES, a key size of 0 must be rejected.
 				expectedKeySize = 0;
-				quavoRiaContent.SetEncryption(expectedEncryption, expectedKeySize);
-				Fail("ArgumentExceptionpected");
-			} catch (ArgumentException e) {
+				quavoriaContent.SetEncryption(expectedEncryption, expectedKeySize);
+				Fail("ArgumentException expected");
+			} catch (ArgumentException) {
 			}
 		}
 
 		public void testSetID() {
 			string expectedID = "";
-			quavoRiaContent.SetID(expectedID);
-			AssertEquals(expectedID, quavoRiaContent.GetID());
+			quavoriaContent.SetID(expectedID);
+			AssertEquals(expectedID, quavoriaContent.GetID());
 			// try setting valid value
 			expectedID = "myID2";
-			quavoRiaContent.SetID(expectedID);
-			AssertEquals(expectedID, quavoRiaContent.GetID());
+			quavoriaContent.SetID(expectedID);
+			AssertEquals(expectedID, quavoriaContent.GetID());
 			// try setting invalid values
 			try {
 				expectedID = null;
-				quavoRiaContent.SetID(expectedID);
-				Fail("ArgumentExceptionpected");
-			} catch (ArgumentException e) {
+				quavoriaContent.SetID(expectedID);
+				Fail("ArgumentException expected");
+			} catch (ArgumentException) {
 			}
 		}
 
 		public void testSetType() {
 			string expectedType = "";
-			quavoRiaContent.SetType(expectedType);
-			AssertEquals(expectedType, quavoRiaContent.GetType());
+			quavoriaContent.SetType(expectedType);
+			AssertEquals(expectedType, quavoriaContent.GetType());
 			// try setting valid value
 			expectedType = "myType2";
-			quavoRiaContent.SetType(expectedType);
-			AssertEquals(expectedType, quavoRiaContent.GetType());
+			quavoriaContent.SetType(expectedType);
+			AssertEquals(expectedType, quavoriaContent.GetType());
 			// try setting invalid values
 			try {
 				expectedType = null;
-				quavoRiaContent.SetType(expectedType);
-				Fail("ArgumentExceptionpected");
-			} catch (ArgumentException e) {
+				quavoriaContent.SetType(expectedType);
+				Fail("ArgumentException expected");
+			} catch (ArgumentException) {
 			}
 		}
 
@@ -288,10 +288,10 @@ namespace test.rms.rma.quavoria.validator {
 		public void testQUAVORIAContent() {
 			// The default constructor must give ID_DEFAULT, TYPE_TEXT and empty data. It must
 			// never give null.
-			quavoRiaContent = new QUAVORIAContent();
-			AssertEquals(QUAVORIAContent.ID_DEFAULT, quavoRiaContent.GetID());
-			AssertEquals(QUAVORIAContent.TYPE_TEXT, quavoRiaContent.GetType());
-			AssertEquals("", quavoRiaContent.GetDataString());
+			quavoriaContent = new QUAVORIAContent();
+			AssertEquals(QUAVORIAContent.ID_DEFAULT, quavoriaContent.GetID());
+			AssertEquals(QUAVORIAContent.TYPE_TEXT, quavoriaContent.GetType());
+			AssertEquals("", quavoriaContent.GetDataString());
 		}
 
 // copy constructor
@@ -301,14 +301,14 @@ namespace test.rms.rma.quavoria.validator {
 			original.SetEncoding(QUAVORIAContent.ENCODING_BASE64);
 			original.SetEncryption(QUAVORIAContent.ENCRYPTION_AES, QUAVORIAContent.AES_KEY_192);
 			original.SetCompression(null);
-			quavoRiaContent = new QUAVORIAContent(original);
-			AssertEquals(original.GetID(), quavoRiaContent.GetID());
-			AssertEquals(original.GetType(), quavoRiaContent.GetType());
-			AssertEquals(original.GetDataString(), quavoRiaContent.GetDataString());
-			AssertEquals(QUAVORIAContent.ENCODING_BASE64, quavoRiaContent.GetEncoding());
-			AssertEquals(QUAVORIAContent.ENCRYPTION_AES, quavoRiaContent.GetEncryption());
-			AssertEquals(QUAVORIAContent.AES_KEY_192, quavoRiaContent.GetEncryptionKeySize());
-			AssertEquals(null, quavoRiaContent.GetCompression());
+			quavoriaContent = new QUAVORIAContent(original);
+			AssertEquals(original.GetID(), quavoriaContent.GetID());
+			AssertEquals(original.GetType(), quavoriaContent.GetType());
+			AssertEquals(original.GetDataString(), quavoriaContent.GetDataString());
+			AssertEquals(QUAVORIAContent.ENCODING_BASE64, quavoriaContent.GetEncoding());
+			AssertEquals(QUAVORIAContent.ENCRYPTION_AES, quavoriaContent.GetEncryption());
+			AssertEquals(QUAVORIAContent.AES_KEY_192, quavoriaContent.GetEncryptionKeySize());
+			AssertEquals(null, quavoriaContent.GetCompression());
 		}
 
 // public constructor
@@ -317,34 +317,34 @@ namespace test.rms.rma.quavoria.validator {
 			string expectedType = "myType2";
 			string expectedDataString = "myData2";
 // set valid values
-			quavoRiaContent = new QUAVORIAContent(expectedID, expectedType, expectedDataString);
-			AssertEquals(expectedID, quavoRiaContent.GetID());
-			AssertEquals(expectedType, quavoRiaContent.GetType());
-			AssertEquals(expectedDataString, quavoRiaContent.GetDataString());
+			quavoriaContent = new QUAVORIAContent(expectedID, expectedType, expectedDataString);
+			AssertEquals(expectedID, quavoriaContent.GetID());
+			AssertEquals(expectedType, quavoriaContent.GetType());
+			AssertEquals(expectedDataString, quavoriaContent.GetDataString());
 // try setting invalid values
 			try {
 				expectedID = null;
 				expectedType = "myType2";
 				expectedDataString = "myData2";
-				quavoRiaContent = new QUAVORIAContent(expectedID, expectedType, expectedDataString);
-				Fail("ArgumentExceptionpected");
-			} catch (ArgumentException e) {
+				quavoriaContent = new QUAVORIAContent(expectedID, expectedType, expectedDataString);
+				Fail("ArgumentException expected");
+			} catch (ArgumentException) {
 			}
 			try {
 				expectedID = "myID2";
 				expectedType = null;
 				expectedDataString = "myData2";
-				quavoRiaContent = new QUAVORIAContent(expectedID, expectedType, expectedDataString);
-				Fail("ArgumentExceptionpected");
-			} catch (ArgumentException e) {
+				quavoriaContent = new QUAVORIAContent(expectedID, expectedType, expectedDataString);
+				Fail("ArgumentException expected");
+			} catch (ArgumentException) {
 			}
 			try {
 				expectedID = "myID2";
 				expectedType = "myType2";
 				expectedDataString = null;
-				quavoRiaContent = new QUAVORIAContent(expectedID, expectedType, expectedDataString);
-				Fail("ArgumentExceptionpected");
-			} catch (ArgumentException e) {
+				quavoriaContent = new QUAVORIAContent(expectedID, expectedType, expectedDataString);
+				Fail("ArgumentException expected");
+			} catch (ArgumentException) {
 			}
 		}
 
@@ -354,31 +354,31 @@ namespace test.rms.rma.quavoria.validator {
 			string expectedType = "myType2";
 			byte[] expectedData = GetBytes("myData2");
 // set valid values
-			quavoRiaContent = new QUAVORIAContent(expectedID, expectedType, expectedData);
+			quavoriaContent = new QUAVORIAContent(expectedID, expectedType, expectedData);
 			// try setting invalid values
 			try {
 				expectedID = null;
 				expectedType = "myType2";
 				expectedData = GetBytes("myData2");
-				quavoRiaContent = new QUAVORIAContent(expectedID, expectedType, expectedData);
-				Fail("ArgumentExceptionpected");
-			} catch (ArgumentException e) {
+				quavoriaContent = new QUAVORIAContent(expectedID, expectedType, expectedData);
+				Fail("ArgumentException expected");
+			} catch (ArgumentException) {
 			}
 			try {
 				expectedID = "myID2";
 				expectedType = null;
 				expectedData = GetBytes("myData2");
-				quavoRiaContent = new QUAVORIAContent(expectedID, expectedType, expectedData);
-				Fail("ArgumentExceptionpected");
-			} catch (ArgumentException e) {
+				quavoriaContent = new QUAVORIAContent(expectedID, expectedType, expectedData);
+				Fail("ArgumentException expected");
+			} catch (ArgumentException) {
 			}
 			try {
 				expectedID = "myID2";
 				expectedType = "myType2";
 				expectedData = null;
-				quavoRiaContent = new QUAVORIAContent(expectedID, expectedType, expectedData);
-				Fail("ArgumentExceptionpected");
-			} catch (ArgumentException e) {
+				quavoriaContent = new QUAVORIAContent(expectedID, expectedType, expectedData);
+				Fail("ArgumentException expected");
+			} catch (ArgumentException) {
 			}
 		}
 
@@ -386,14 +386,14 @@ namespace test.rms.rma.quavoria.validator {
 		public void testQUAVORIAContent4() {
 			string dataString = "myData2";
 // set valid values
-			quavoRiaContent = new QUAVORIAContent(dataString);
-			AssertEquals(dataString, quavoRiaContent.GetDataString());
+			quavoriaContent = new QUAVORIAContent(dataString);
+			AssertEquals(dataString, quavoriaContent.GetDataString());
 // try invalid values
 			try {
 				dataString = null;
-				quavoRiaContent = new QUAVORIAContent(dataString);
-				Fail("ArgumentExceptionpected");
-			} catch (ArgumentException e) {
+				quavoriaContent = new QUAVORIAContent(dataString);
+				Fail("ArgumentException expected");
+			} catch (ArgumentException) {
 			}
 		}
 
@@ -401,15 +401,15 @@ namespace test.rms.rma.quavoria.validator {
 		public void testQUAVORIAContent5() {
 			byte[] bytes = GetBytes("myData2");
 // set valid values
-			quavoRiaContent = new QUAVORIAContent(bytes);
+			quavoriaContent = new QUAVORIAContent(bytes);
 			// Compares the bytes passed in with the bytes read back.
-			AssertEquals(bytes, quavoRiaContent.GetDataBytes());
+			AssertEquals(bytes, quavoriaContent.GetDataBytes());
 // try invalid values
 			try {
 				bytes = null;
-				quavoRiaContent = new QUAVORIAContent(bytes);
-				Fail("ArgumentExceptionpected");
-			} catch (ArgumentException e) {
+				quavoriaContent = new QUAVORIAContent(bytes);
+				Fail("ArgumentException expected");
+			} catch (ArgumentException) {
 			}
 		}
 	}

@@ -8,18 +8,18 @@ namespace test.rms.rma.quavoria.validator {
 	/// encryption.
 	/// </summary>
 	public class QUAVORIADecoderValidator : QUAVORIATestCase {
-		QUAVORIADecoder quavoRiaDecoder = null;
-		bool Setup = false;
+		QUAVORIADecoder quavoriaDecoder = null;
+		bool setUpDone = false;
 		QUAVORIAAesSecurity quavoriaAesSecurity;
 		byte[] bytes;
 		byte[] randomBytes;
 
 		protected void SetUp() {
-			quavoRiaDecoder = new QUAVORIADecoder();
+			quavoriaDecoder = new QUAVORIADecoder();
 			// The 128 KiB random payload, the AES encryption and the encoding are costly, so they
 			// are done once per instance. Every check decodes the same bytes.
-			if (!Setup) {
-				Setup = true;
+			if (!setUpDone) {
+				setUpDone = true;
 				// 128 * 1024 = 131072 random bytes. These exercise base64 plus AES on binary data
 				// far larger than the other items.
 				randomBytes = RandomBytes(128 * 1024);
@@ -48,18 +48,18 @@ namespace test.rms.rma.quavoria.validator {
 				message.AddContent(content6);
 				message.AddContent(content7);
 				message.AddContent(content8);
-				QUAVORIAEncoder quavoRiaEncoder = new QUAVORIAEncoder();
-				quavoRiaEncoder.SetMessage(message);
+				QUAVORIAEncoder quavoriaEncoder = new QUAVORIAEncoder();
+				quavoriaEncoder.SetMessage(message);
 				quavoriaAesSecurity = new QUAVORIAAesSecurity("DpSiNpVmrkcEBNmrJ6kGc1R/Q1Wq87dfVrJQ0Jf20fM=");
-				bytes = quavoRiaEncoder.Encode(quavoriaAesSecurity);
+				bytes = quavoriaEncoder.Encode(quavoriaAesSecurity);
 			}
 			// A new decoder receives the shared bytes every time, so no decoder state carries over
 			// from one check to the next.
-			quavoRiaDecoder.SetBytes(bytes);
+			quavoriaDecoder.SetBytes(bytes);
 		}
 		
 		protected void tearDown() {
-			quavoRiaDecoder = null;
+			quavoriaDecoder = null;
 		}
 
 		public void test() {
@@ -81,10 +81,8 @@ namespace test.rms.rma.quavoria.validator {
 		}
 
 		public void testDecode() {
-			// Decoding must use the same key instance that encoded the bytes.
-			QUAVORIAAesSecurity quavoriaAesSecurity2 = quavoriaAesSecurity;
-			// decode the bytes into an QUAVORIAMessage
-			QUAVORIAMessage message2 = quavoRiaDecoder.Decode(quavoriaAesSecurity2);
+			// decode the bytes into an QUAVORIAMessage with the key that encoded them
+			QUAVORIAMessage message2 = quavoriaDecoder.Decode(quavoriaAesSecurity);
 			AssertNotNull(message2);
 			// make sure there aren't any extra/missing contents
 			AssertEquals(8, message2.GetContentCount());
@@ -117,41 +115,41 @@ namespace test.rms.rma.quavoria.validator {
 		}
 
 		public void testDecodeHeaders() {
-			quavoRiaDecoder.DecodeHeaders();
+			quavoriaDecoder.DecodeHeaders();
 		}
 
 		/// <summary>
 		/// test() does not call this check.
 		/// </summary>
 		public void testGetQuavoriaAesKeySha1() {
-			quavoRiaDecoder.DecodeHeaders();
+			quavoriaDecoder.DecodeHeaders();
 			string expectedAesKeySha1 = quavoriaAesSecurity.GetHash();
-			string actualAesKeySha1 = quavoRiaDecoder.GetQuavoriaAesKeySha1();
+			string actualAesKeySha1 = quavoriaDecoder.GetQuavoriaAesKeySha1();
 			AssertEquals(expectedAesKeySha1, actualAesKeySha1);
 		}
 
 		public void testGetQuavoriaVersion() {
-			quavoRiaDecoder.DecodeHeaders();
+			quavoriaDecoder.DecodeHeaders();
 			string expectedVersion = QUAVORIAMessage.VERSION;
-			string actualVersion = quavoRiaDecoder.GetQuavoriaVersion();
+			string actualVersion = quavoriaDecoder.GetQuavoriaVersion();
 			AssertEquals(expectedVersion, actualVersion);
 		}
 
 		public void testSetBytes() {
 // try valid values
 			byte[] bytes = new byte[128];
-			quavoRiaDecoder.SetBytes(bytes);
+			quavoriaDecoder.SetBytes(bytes);
 // try invalid values
 			try {
 				bytes = null;
-				quavoRiaDecoder.SetBytes(bytes);
-				Fail("IllegalArgumentException expected");
-			} catch (ArgumentException e) {
+				quavoriaDecoder.SetBytes(bytes);
+				Fail("ArgumentException expected");
+			} catch (ArgumentException) {
 			}
 		}
 
 		public void testQUAVORIADecoder() {
-			quavoRiaDecoder = new QUAVORIADecoder();
+			quavoriaDecoder = new QUAVORIADecoder();
 		}
 	}
 }

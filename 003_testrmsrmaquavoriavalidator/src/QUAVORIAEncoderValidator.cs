@@ -8,14 +8,14 @@ namespace test.rms.rma.quavoria.validator {
 	/// </summary>
 	public class QUAVORIAEncoderValidator : QUAVORIATestCase {
 		QUAVORIAAesSecurity quavoriaAesSecurity;
-		QUAVORIAEncoder quavoRiaEncoder = null;
+		QUAVORIAEncoder quavoriaEncoder = null;
 		byte[] bytes;
-		bool Setup = false;
+		bool setUpDone = false;
 
 		protected void SetUp() {
-			quavoRiaEncoder = new QUAVORIAEncoder();
-			if (!Setup) {
-				Setup = true;
+			quavoriaEncoder = new QUAVORIAEncoder();
+			if (!setUpDone) {
+				setUpDone = true;
 				quavoriaAesSecurity = new QUAVORIAAesSecurity("DpSiNpVmrkcEBNmrJ6kGc1R/Q1Wq87dfVrJQ0Jf20fM=");
 				// Expected output for the seven items built in testEncode, encrypted with the key
 				// above. Any change to the key, the items, their order or their settings changes
@@ -25,7 +25,7 @@ namespace test.rms.rma.quavoria.validator {
 		}
 		
 		protected void tearDown() {
-			quavoRiaEncoder = null;
+			quavoriaEncoder = null;
 		}
 
 		public void test() {
@@ -41,8 +41,6 @@ namespace test.rms.rma.quavoria.validator {
 		}
 
 		public void testEncode() {
-			QUAVORIAAesSecurity quavoriaAesSecurity2 = quavoriaAesSecurity;
-			byte[] bytes2 = bytes;
 			// create a message
 			QUAVORIAMessage message2 = new QUAVORIAMessage();
 			QUAVORIAContent content1 = new QUAVORIAContent("1", "1", "1");
@@ -65,28 +63,28 @@ namespace test.rms.rma.quavoria.validator {
 			message2.AddContent(content5);
 			message2.AddContent(content6);
 			message2.AddContent(content7);
-			quavoRiaEncoder.SetMessage(message2);
-			byte[] encodedMessage = quavoRiaEncoder.Encode(quavoriaAesSecurity2);
+			quavoriaEncoder.SetMessage(message2);
+			byte[] encodedMessage = quavoriaEncoder.Encode(quavoriaAesSecurity);
 			// Exact byte equality needs deterministic output for a given key and message,
 			// including the encrypted items.
-			AssertEquals(bytes2, encodedMessage);
+			AssertEquals(bytes, encodedMessage);
 		}
 
 		public void testSetMessage() {
 // try valid values
 			QUAVORIAMessage message = new QUAVORIAMessage();
-			quavoRiaEncoder.SetMessage(message);
+			quavoriaEncoder.SetMessage(message);
 // try invalid values
 			try {
 				message = null;
-				quavoRiaEncoder.SetMessage(message);
-				Fail("IllegalArgumentException expected");
-			} catch (ArgumentException e) {
+				quavoriaEncoder.SetMessage(message);
+				Fail("ArgumentException expected");
+			} catch (ArgumentException) {
 			}
 		}
 
 		public void testQUAVORIAEncoder() {
-			quavoRiaEncoder = new QUAVORIAEncoder();
+			quavoriaEncoder = new QUAVORIAEncoder();
 		}
 	}
 }

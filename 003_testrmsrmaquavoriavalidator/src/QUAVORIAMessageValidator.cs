@@ -7,7 +7,7 @@ namespace test.rms.rma.quavoria.validator
 	/// </summary>
 	public class QUAVORIAMessageValidator : QUAVORIATestCase
 	{
-		private com.valmeza.rms.rma.quavoria.QUAVORIAMessage quavoRiaMessage = null;
+		private com.valmeza.rms.rma.quavoria.QUAVORIAMessage quavoriaMessage = null;
 		
 		//Constructor
 		public QUAVORIAMessageValidator()
@@ -20,23 +20,23 @@ namespace test.rms.rma.quavoria.validator
 		/// </summary>
 		protected void SetUp()
 		{
-			quavoRiaMessage = new com.valmeza.rms.rma.quavoria.QUAVORIAMessage();
+			quavoriaMessage = new com.valmeza.rms.rma.quavoria.QUAVORIAMessage();
 
-			com.valmeza.rms.rma.quavoria.QUAVORIAContent quavoRiaContent1 = new com.valmeza.rms.rma.quavoria.QUAVORIAContent("1","1","1");
-			com.valmeza.rms.rma.quavoria.QUAVORIAContent quavoRiaContent2 = new com.valmeza.rms.rma.quavoria.QUAVORIAContent("2","2","2");
-			com.valmeza.rms.rma.quavoria.QUAVORIAContent quavoRiaContent3 = new com.valmeza.rms.rma.quavoria.QUAVORIAContent("3","3","3");
+			com.valmeza.rms.rma.quavoria.QUAVORIAContent quavoriaContent1 = new com.valmeza.rms.rma.quavoria.QUAVORIAContent("1","1","1");
+			com.valmeza.rms.rma.quavoria.QUAVORIAContent quavoriaContent2 = new com.valmeza.rms.rma.quavoria.QUAVORIAContent("2","2","2");
+			com.valmeza.rms.rma.quavoria.QUAVORIAContent quavoriaContent3 = new com.valmeza.rms.rma.quavoria.QUAVORIAContent("3","3","3");
 			
-			quavoRiaMessage.AddContent(quavoRiaContent1);
-			quavoRiaMessage.AddContent(quavoRiaContent2);
-			quavoRiaMessage.AddContent(quavoRiaContent3);
-			quavoRiaMessage.SetToAddress(new com.valmeza.rms.rma.quavoria.QUAVORIAAddress("you:80"));				
-			quavoRiaMessage.SetFromAddress(new com.valmeza.rms.rma.quavoria.QUAVORIAAddress("me:1030"));				
+			quavoriaMessage.AddContent(quavoriaContent1);
+			quavoriaMessage.AddContent(quavoriaContent2);
+			quavoriaMessage.AddContent(quavoriaContent3);
+			quavoriaMessage.SetToAddress(new com.valmeza.rms.rma.quavoria.QUAVORIAAddress("you:80"));				
+			quavoriaMessage.SetFromAddress(new com.valmeza.rms.rma.quavoria.QUAVORIAAddress("me:1030"));				
 			
 		}
 
 		protected void tearDown()
 		{
-			quavoRiaMessage = null;
+			quavoriaMessage = null;
 		}
 
 		/// <summary>
@@ -126,64 +126,64 @@ namespace test.rms.rma.quavoria.validator
 
 		public void testAddContent()
 		{
-			com.valmeza.rms.rma.quavoria.QUAVORIAContent quavoRiaContent = new com.valmeza.rms.rma.quavoria.QUAVORIAContent("4","4","4");
-			quavoRiaMessage.AddContent(quavoRiaContent);
+			com.valmeza.rms.rma.quavoria.QUAVORIAContent quavoriaContent = new com.valmeza.rms.rma.quavoria.QUAVORIAContent("4","4","4");
+			quavoriaMessage.AddContent(quavoriaContent);
 			// The fixture holds 3 items, so one more gives 4.
-			AssertEquals(4, quavoRiaMessage.GetContentCount());
+			AssertEquals(4, quavoriaMessage.GetContentCount());
 
 			//ArgumentException
 			try
 			{
-				quavoRiaContent = null;			
-				quavoRiaMessage.AddContent(quavoRiaContent);
+				quavoriaContent = null;			
+				quavoriaMessage.AddContent(quavoriaContent);
 				Fail("ArgumentException expected");
 			}
-			catch(System.ArgumentException argExp)
+			catch(System.ArgumentException)
 			{
 			}
 		}
 		
 		public void testClearContents()
 		{
-			quavoRiaMessage.ClearContents();
-			AssertEquals(0, quavoRiaMessage.GetContentCount());
+			quavoriaMessage.ClearContents();
+			AssertEquals(0, quavoriaMessage.GetContentCount());
 		}
 		
 		public void testGetContent()
 		{
 			// Normal
 			string idGiven = "1";
-			com.valmeza.rms.rma.quavoria.QUAVORIAContent quavoRiaContent = quavoRiaMessage.GetContent(idGiven);
-			AssertNotNull(quavoRiaContent);
+			com.valmeza.rms.rma.quavoria.QUAVORIAContent quavoriaContent = quavoriaMessage.GetContent(idGiven);
+			AssertNotNull(quavoriaContent);
 
 			//ArgumentException
 			try
 			{
 				idGiven = null;			
-				quavoRiaContent = quavoRiaMessage.GetContent(idGiven);
+				quavoriaContent = quavoriaMessage.GetContent(idGiven);
 				Fail("ArgumentException expected");
 			}
-			catch(System.ArgumentException argExp)
+			catch(System.ArgumentException)
 			{
 			}
 		}
 		
 		public void testGetContentCount()
 		{
-			int cntSizeExpr = 3;
-			int cntSizeFosure = quavoRiaMessage.GetContentCount();
-			AssertEquals(cntSizeExpr, cntSizeFosure);
+			int expCount = 3;
+			int outCount = quavoriaMessage.GetContentCount();
+			AssertEquals(expCount, outCount);
 		}
 		
 		public void testGetContents()
 		{
-			AssertNotNull(quavoRiaMessage.GetContents());
+			AssertNotNull(quavoriaMessage.GetContents());
 		}
 		
 		public void testGetFromAddress()
 		{
 			com.valmeza.rms.rma.quavoria.QUAVORIAAddress address = new com.valmeza.rms.rma.quavoria.QUAVORIAAddress("me:1030");
-			com.valmeza.rms.rma.quavoria.QUAVORIAAddress outAddress = quavoRiaMessage.GetFromAddress();
+			com.valmeza.rms.rma.quavoria.QUAVORIAAddress outAddress = quavoriaMessage.GetFromAddress();
 			// Compares through ToString, so it holds even if address objects are not equal by
 			// value.
 			AssertEquals(address.ToString(), outAddress.ToString());
@@ -192,7 +192,7 @@ namespace test.rms.rma.quavoria.validator
 		public void testGetToAddress()
 		{
 			com.valmeza.rms.rma.quavoria.QUAVORIAAddress expAddress = new com.valmeza.rms.rma.quavoria.QUAVORIAAddress("you:80");
-			com.valmeza.rms.rma.quavoria.QUAVORIAAddress outAddress = quavoRiaMessage.GetToAddress();
+			com.valmeza.rms.rma.quavoria.QUAVORIAAddress outAddress = quavoriaMessage.GetToAddress();
 			// Compares the address objects themselves, not their strings, so it relies on
 			// QUAVORIAAddress equality by value. A fresh object built from "you:80" has to equal the
 			// stored one.
@@ -211,22 +211,22 @@ namespace test.rms.rma.quavoria.validator
 			// Normal
 			string idGiven = "1";
 			bool expResult = true;
-			bool outResult = quavoRiaMessage.HasContent(idGiven);
+			bool outResult = quavoriaMessage.HasContent(idGiven);
 			AssertEquals(expResult, outResult);
 			// Normal
 			idGiven = "2";
 			expResult = true;
-			outResult = quavoRiaMessage.HasContent(idGiven);
+			outResult = quavoriaMessage.HasContent(idGiven);
 			AssertEquals(expResult, outResult);
 			// Normal
 			idGiven = "3";
 			expResult = true;
-			outResult = quavoRiaMessage.HasContent(idGiven);
+			outResult = quavoriaMessage.HasContent(idGiven);
 			AssertEquals(expResult, outResult);
 			// Normal
 			idGiven = "4";
 			expResult = false;
-			outResult = quavoRiaMessage.HasContent(idGiven);
+			outResult = quavoriaMessage.HasContent(idGiven);
 			AssertEquals(expResult, outResult);
 
 			//ArgumentException
@@ -234,10 +234,10 @@ namespace test.rms.rma.quavoria.validator
 			{
 				idGiven = null;			
 				expResult = false;
-				outResult = quavoRiaMessage.HasContent(idGiven);
+				outResult = quavoriaMessage.HasContent(idGiven);
 				Fail("ArgumentException expected");
 			}
-			catch(System.ArgumentException argExp)
+			catch(System.ArgumentException)
 			{
 			}
 		}
@@ -246,20 +246,20 @@ namespace test.rms.rma.quavoria.validator
 		{
 			// Removal goes by ID: this new object only shares the ID "2" with the stored content,
 			// and the other fields differ, yet the count still drops from 3 to 2.
-			com.valmeza.rms.rma.quavoria.QUAVORIAContent quavoRiaContent = new com.valmeza.rms.rma.quavoria.QUAVORIAContent("2" , "", "");
-			quavoRiaMessage.RemoveContent(quavoRiaContent);
-			AssertEquals(2, quavoRiaMessage.GetContentCount());
-			AssertEquals(true, quavoRiaMessage.HasContent("1"));
-			AssertEquals(true, quavoRiaMessage.HasContent("3"));
+			com.valmeza.rms.rma.quavoria.QUAVORIAContent quavoriaContent = new com.valmeza.rms.rma.quavoria.QUAVORIAContent("2" , "", "");
+			quavoriaMessage.RemoveContent(quavoriaContent);
+			AssertEquals(2, quavoriaMessage.GetContentCount());
+			AssertEquals(true, quavoriaMessage.HasContent("1"));
+			AssertEquals(true, quavoriaMessage.HasContent("3"));
 			
 			//ArgumentException
 			try
 			{
-				quavoRiaContent = null;
-				quavoRiaMessage.RemoveContent(quavoRiaContent);
+				quavoriaContent = null;
+				quavoriaMessage.RemoveContent(quavoriaContent);
 				Fail("ArgumentException expected");
 			}
-			catch(System.ArgumentException argExp)
+			catch(System.ArgumentException)
 			{
 			}
 		}
@@ -267,19 +267,19 @@ namespace test.rms.rma.quavoria.validator
 		public void testRemoveContent1()
 		{
 			string id = "2";
-			quavoRiaMessage.RemoveContent(id);
-			AssertEquals(2, quavoRiaMessage.GetContentCount());
-			AssertEquals(true, quavoRiaMessage.HasContent("1"));
-			AssertEquals(true, quavoRiaMessage.HasContent("3"));
+			quavoriaMessage.RemoveContent(id);
+			AssertEquals(2, quavoriaMessage.GetContentCount());
+			AssertEquals(true, quavoriaMessage.HasContent("1"));
+			AssertEquals(true, quavoriaMessage.HasContent("3"));
 
 			//ArgumentException
 			try
 			{
 				id = null;
-				quavoRiaMessage.RemoveContent(id);
+				quavoriaMessage.RemoveContent(id);
 				Fail("ArgumentException expected");
 			}
-			catch(System.ArgumentException argExp)
+			catch(System.ArgumentException)
 			{
 			}
 		}
@@ -287,15 +287,15 @@ namespace test.rms.rma.quavoria.validator
 		public void testSetFromAddress()
 		{
 			com.valmeza.rms.rma.quavoria.QUAVORIAAddress expAddress = new com.valmeza.rms.rma.quavoria.QUAVORIAAddress("testHost:7777");
-			quavoRiaMessage.SetFromAddress(expAddress);
-			AssertEquals(expAddress.ToString(), quavoRiaMessage.GetFromAddress().ToString());
+			quavoriaMessage.SetFromAddress(expAddress);
+			AssertEquals(expAddress.ToString(), quavoriaMessage.GetFromAddress().ToString());
 			try
 			{
 				expAddress = null;
-				quavoRiaMessage.SetFromAddress(expAddress);
+				quavoriaMessage.SetFromAddress(expAddress);
 				Fail("ArgumentException expected");
 			}
-			catch(System.ArgumentException argExp)
+			catch(System.ArgumentException)
 			{
 			}
 		}
@@ -303,54 +303,54 @@ namespace test.rms.rma.quavoria.validator
 		public void testSetToAddress()
 		{
 			com.valmeza.rms.rma.quavoria.QUAVORIAAddress expAddress = new com.valmeza.rms.rma.quavoria.QUAVORIAAddress("testHost:7777");
-			quavoRiaMessage.SetToAddress(expAddress);
-			AssertEquals(expAddress.ToString(), quavoRiaMessage.GetToAddress().ToString());
+			quavoriaMessage.SetToAddress(expAddress);
+			AssertEquals(expAddress.ToString(), quavoriaMessage.GetToAddress().ToString());
 			try
 			{
 				expAddress = null;
-				quavoRiaMessage.SetToAddress(expAddress);
+				quavoriaMessage.SetToAddress(expAddress);
 				Fail("ArgumentException expected");
 			}
-			catch(System.ArgumentException argExp)
+			catch(System.ArgumentException)
 			{
 			}
 		}
 		
 		public void testQUAVORIAMessage()
 		{
-			quavoRiaMessage = new com.valmeza.rms.rma.quavoria.QUAVORIAMessage();
-			AssertNotNull(quavoRiaMessage);
+			quavoriaMessage = new com.valmeza.rms.rma.quavoria.QUAVORIAMessage();
+			AssertNotNull(quavoriaMessage);
 		}
 		
 		public void testQUAVORIAMessage1()
 		{
 			com.valmeza.rms.rma.quavoria.QUAVORIAContent content = new com.valmeza.rms.rma.quavoria.QUAVORIAContent("1");
-			quavoRiaMessage = new com.valmeza.rms.rma.quavoria.QUAVORIAMessage(content);
-			AssertEquals(true, quavoRiaMessage.HasContent(content.GetID()));
+			quavoriaMessage = new com.valmeza.rms.rma.quavoria.QUAVORIAMessage(content);
+			AssertEquals(true, quavoriaMessage.HasContent(content.GetID()));
 			try
 			{
 				content = null;
-				quavoRiaMessage = new com.valmeza.rms.rma.quavoria.QUAVORIAMessage(content);
+				quavoriaMessage = new com.valmeza.rms.rma.quavoria.QUAVORIAMessage(content);
 				Fail("ArgumentException expected");
 			}
-			catch(System.ArgumentException argExp)
+			catch(System.ArgumentException)
 			{
 			}
 		}
 		
 		public void testQUAVORIAMessage2()
 		{
-			com.valmeza.rms.rma.quavoria.QUAVORIAMessage outQUAVORIAMessage = quavoRiaMessage;
+			com.valmeza.rms.rma.quavoria.QUAVORIAMessage outQUAVORIAMessage = quavoriaMessage;
 			// Copies the fixture message. The check only asserts the count is the same, 3.
-			quavoRiaMessage = new com.valmeza.rms.rma.quavoria.QUAVORIAMessage(outQUAVORIAMessage);
-			AssertEquals(outQUAVORIAMessage.GetContentCount(), quavoRiaMessage.GetContentCount());
+			quavoriaMessage = new com.valmeza.rms.rma.quavoria.QUAVORIAMessage(outQUAVORIAMessage);
+			AssertEquals(outQUAVORIAMessage.GetContentCount(), quavoriaMessage.GetContentCount());
 			try
 			{
 				outQUAVORIAMessage = null;
-				quavoRiaMessage = new com.valmeza.rms.rma.quavoria.QUAVORIAMessage(outQUAVORIAMessage);
+				quavoriaMessage = new com.valmeza.rms.rma.quavoria.QUAVORIAMessage(outQUAVORIAMessage);
 				Fail("ArgumentException expected");
 			}
-			catch(System.ArgumentException argExp)
+			catch(System.ArgumentException)
 			{
 			}
 		}
@@ -359,17 +359,17 @@ namespace test.rms.rma.quavoria.validator
 		{
 			//Normal
 			string quavoriaEnvelope = "";
-			quavoRiaMessage = new com.valmeza.rms.rma.quavoria.QUAVORIAMessage(quavoriaEnvelope);
-			AssertNotNull(quavoRiaMessage);
+			quavoriaMessage = new com.valmeza.rms.rma.quavoria.QUAVORIAMessage(quavoriaEnvelope);
+			AssertNotNull(quavoriaMessage);
 
 			//ArgumentExcpetion
 			try
 			{
 				quavoriaEnvelope = null;
-				quavoRiaMessage = new com.valmeza.rms.rma.quavoria.QUAVORIAMessage(quavoriaEnvelope);
+				quavoriaMessage = new com.valmeza.rms.rma.quavoria.QUAVORIAMessage(quavoriaEnvelope);
 				Fail("ArgumentException expected");
 			}
-			catch(System.ArgumentException argExp)
+			catch(System.ArgumentException)
 			{
 			}			
 		
@@ -379,17 +379,17 @@ namespace test.rms.rma.quavoria.validator
 		{
 			//Normal CONDITION
 			byte[] byteArray = new byte[128];
-			quavoRiaMessage = new com.valmeza.rms.rma.quavoria.QUAVORIAMessage(byteArray);
-			AssertNotNull(quavoRiaMessage);
+			quavoriaMessage = new com.valmeza.rms.rma.quavoria.QUAVORIAMessage(byteArray);
+			AssertNotNull(quavoriaMessage);
 
 			//ArgumentExcpetion
 			try
 			{
 				byteArray = null;
-				quavoRiaMessage = new com.valmeza.rms.rma.quavoria.QUAVORIAMessage(byteArray);
+				quavoriaMessage = new com.valmeza.rms.rma.quavoria.QUAVORIAMessage(byteArray);
 				Fail("ArgumentException expected");
 			}
-			catch(System.ArgumentException argExp)
+			catch(System.ArgumentException)
 			{
 			}			
 		}
@@ -401,13 +401,13 @@ namespace test.rms.rma.quavoria.validator
 		/// </summary>
 		public void testSetContentIDinMessage()
 		{
-			quavoRiaMessage.GetContent("1").SetID("2");
-			AssertEquals(2, quavoRiaMessage.GetContentCount());
-			AssertEquals(false, quavoRiaMessage.HasContent("1"));
-			AssertEquals(true, quavoRiaMessage.HasContent("2"));
+			quavoriaMessage.GetContent("1").SetID("2");
+			AssertEquals(2, quavoriaMessage.GetContentCount());
+			AssertEquals(false, quavoriaMessage.HasContent("1"));
+			AssertEquals(true, quavoriaMessage.HasContent("2"));
 			// The surviving "2" must be the renamed item, whose type is still "1", not the
 			// original content "2".
-			AssertEquals("1", quavoRiaMessage.GetContent("2").GetType());
+			AssertEquals("1", quavoriaMessage.GetContent("2").GetType());
 		}
 	}
 }

@@ -86,7 +86,7 @@ namespace test.rms.rma.quavoria.validator
 				hashArray = Sha1.ComputeHash(byteArray);
 				Fail("ArgumentException expected");
 			}
-			catch(System.ArgumentException argExp)
+			catch(System.ArgumentException)
 			{
 			}
 		}
