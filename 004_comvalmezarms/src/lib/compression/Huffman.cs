@@ -226,7 +226,7 @@ namespace com.valmeza.rms.lib.compression {
 
             MemBuff inBuff = new MemBuff(2048);
             PriorityQueue queue = new PriorityQueue(true);
-		    ByteData[] bytes = new ByteData[256];
+		    ByteData[] byteData = new ByteData[256];
             uint numUnqBytes = 0;
             uint numBytes = 0;
             long startPosition = inStream.Position;
@@ -236,16 +236,16 @@ namespace com.valmeza.rms.lib.compression {
             inBuff.len = inStream.Read(inBuff.bytes, 0, inBuff.bytes.Length);
             while (inBuff.len > 0) {
                 for (int i = 0; i < inBuff.len; i++) {
-                    bytes[((inBuff.bytes[i]) & 0xFF)].frequency++;
+                    byteData[((inBuff.bytes[i]) & 0xFF)].frequency++;
                     numBytes++;
                 }
                 inBuff.len = inStream.Read(inBuff.bytes, 0, inBuff.bytes.Length);
             }
 
             // Create the initial hufmann tree
-            for (int i = 0; i < bytes.Length; i++) {
-                if (bytes[i].frequency > 0) {
-                    queue.Push(new HuffmanNode((byte) i, bytes[i].frequency));
+            for (int i = 0; i < byteData.Length; i++) {
+                if (byteData[i].frequency > 0) {
+                    queue.Push(new HuffmanNode((byte) i, byteData[i].frequency));
                     numUnqBytes++;
                 }
             }
@@ -268,41 +268,41 @@ namespace com.valmeza.rms.lib.compression {
 
             // Now you can generate bitcodes for all the required bytes, then you just switch the bit codes and generate the file
             if (topNode != null)
-                Huffman.ComputeBits(topNode, ref bytes, 0, 0);
+                Huffman.ComputeBits(topNode, ref byteData, 0, 0);
             
             // Write out the file header, RHC in ASCII
-            byte[] carryOver = { (byte)'R', (byte)'H', (byte)'C' };
-            outStream.Write(carryOver, 0, carryOver.Length);
+            byte[] buffer = { (byte)'R', (byte)'H', (byte)'C' };
+            outStream.Write(buffer, 0, buffer.Length);
 
             // Write out the byte counter
-            carryOver = new byte[5];
-            carryOver[0] = (byte)(numBytes >> 24);
-            carryOver[1] = (byte)(numBytes >> 16);
-            carryOver[2] = (byte)(numBytes >> 8);
-            carryOver[3] = (byte)(numBytes);
-            outStream.Write(carryOver, 0, 4);
+            buffer = new byte[5];
+            buffer[0] = (byte)(numBytes >> 24);
+            buffer[1] = (byte)(numBytes >> 16);
+            buffer[2] = (byte)(numBytes >> 8);
+            buffer[3] = (byte)(numBytes);
+            outStream.Write(buffer, 0, 4);
             
             //Write how many bytes the table is 
-            carryOver[0] = (byte)(numUnqBytes >> 8);
-            carryOver[1] = (byte)(numUnqBytes);
-            outStream.Write(carryOver, 0, 2);
+            buffer[0] = (byte)(numUnqBytes >> 8);
+            buffer[1] = (byte)(numUnqBytes);
+            outStream.Write(buffer, 0, 2);
 
             // Write out the frequency table, every 5 bytes the a index byte
             // And a 32 bit bigendian unsigned word of the frequency table
-            for (int i = 0; i < bytes.Length; i++) {
-                if (bytes[i].frequency > 0) {
-                    carryOver[0] = (byte)(i & 0xFF);
-                    carryOver[1] = (byte)(bytes[i].frequency >> 24);
-                    carryOver[2] = (byte)(bytes[i].frequency >> 16);
-                    carryOver[3] = (byte)(bytes[i].frequency >> 8);
-                    carryOver[4] = (byte)(bytes[i].frequency);
-                    outStream.Write(carryOver, 0, 5);
+            for (int i = 0; i < byteData.Length; i++) {
+                if (byteData[i].frequency > 0) {
+                    buffer[0] = (byte)(i & 0xFF);
+                    buffer[1] = (byte)(byteData[i].frequency >> 24);
+                    buffer[2] = (byte)(byteData[i].frequency >> 16);
+                    buffer[3] = (byte)(byteData[i].frequency >> 8);
+                    buffer[4] = (byte)(byteData[i].frequency);
+                    outStream.Write(buffer, 0, 5);
                 }
             }
 
             inStream.Position = startPosition;
             inBuff.Reset();
-            Huffman.CompressBytes(ref inBuff, ref bytes, inStream, outStream);
+            Huffman.CompressBytes(ref inBuff, ref byteData, inStream, outStream);
             outStream.Flush();
         }
         static public byte[] Compress(byte[] source) {
@@ -370,9 +370,9 @@ namespace com.valmeza.rms.lib.compression {
         }
 
         static public byte[] Decompress(byte[] source) {
-            MemoryStream compressedData = new MemoryStream();
-            Decompress(new MemoryStream(source), compressedData);
-            return compressedData.ToArray();
+            MemoryStream uncompressedData = new MemoryStream();
+            Decompress(new MemoryStream(source), uncompressedData);
+            return uncompressedData.ToArray();
         }
         #endregion
     }

@@ -168,23 +168,23 @@ namespace com.valmeza.rms.rma.quavoria
 								String []param=encryptionAtt.Split(new char[]{':'});
 
 								String encryptionString=param[0];
-								String encryptionKeyString=param[1];
-								String encryptionIvString=param[2];
+								String encryptionKeySizeString=param[1];
+								String encryptionLengthString=param[2];
 
 								if(encryptionString!=QUAVORIAContent.ENCRYPTION_AES)
 								{
 									throw new Exception("Unsupported encryption type: "+encryptionAtt);
 								}
 
-								int encryptionKey=Hex.Decode(encryptionKeyString);
-								int encryptionIv=Hex.Decode(encryptionIvString);
+								int encryptionKeySize=Hex.Decode(encryptionKeySizeString);
+								int encryptionLength=Hex.Decode(encryptionLengthString);
 
 								if(quavoriaAesSecurity==null)
 								{
 									throw new ArgumentNullException("quavoriaAesSecurity cannot be null");
 								}
 
-								content=Aes.Decrypt(quavoriaAesSecurity.GetContext(encryptionKey),content,encryptionIv);
+								content=Aes.Decrypt(quavoriaAesSecurity.GetContext(encryptionKeySize),content,encryptionLength);
 							}
 						}
 						catch(Exception e)

@@ -130,7 +130,7 @@ namespace com.valmeza.rms.rma.quavoria.api
 
 						QUAVORIAMessage responsMessage2=decoder.Decode(GetQUAVORIAAesSecurity(quavoriaMessage.GetToAddress().ToString()));
 						
-						QUAVORIAContent content=responsMessage2.GetContent("default");
+						QUAVORIAContent content=responsMessage2.GetContent(QUAVORIAContent.ID_DEFAULT);
 
 						QUAVORIAAesSecurity quavoriaAesSecurity=new QUAVORIAAesSecurity(new AesKey(content.GetDataBytes()));
 
