@@ -69,8 +69,7 @@ namespace com.valmeza.rms.rma.quavoria
 			if (port == null)
 				port = "80";
 
-			// Compares string references, not content; a literal "http" matches the interned
-			// static, but other strings built at run time may not.
+			// Only the http scheme is accepted; the comparison is by value and case-sensitive.
 			if (QUAVORIAAddress.proto != proto)
 				throw new ArgumentException("Protocol must be: " + QUAVORIAAddress.proto);
 

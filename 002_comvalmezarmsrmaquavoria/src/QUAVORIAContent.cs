@@ -190,8 +190,7 @@ namespace com.valmeza.rms.rma.quavoria
 				return;
 			}
 
-			// Compares references, so only the shared constant or an interned equal string is
-			// accepted.
+			// Compared by value and case-sensitively, so only "base64" in lower case is accepted.
 			if (encoding == ENCODING_BASE64)
 			{
 				this.encoding = ENCODING_BASE64;
@@ -218,7 +217,7 @@ namespace com.valmeza.rms.rma.quavoria
 				return;
 			}
 
-			// Reference comparison, as in SetEncoding.
+			// Compared by value and case-sensitively, as in SetEncoding.
 			if (encryption == ENCRYPTION_AES)
 			{
 				switch (keySize)
